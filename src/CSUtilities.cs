@@ -71,11 +71,13 @@ namespace VeldaTro
         public static int StartDate
         {
             get { return m_PlanStartDate; }
+            set { m_PlanStartDate = value; }
         }
 
         public static int EndDate
         {
             get { return m_PlanEndDate; }
+            set { m_PlanEndDate = value; }
         }
 
 
@@ -127,13 +129,14 @@ namespace VeldaTro
 
             if (Hours >= 12)
             {
-                // Converts to a 12-hour clock: 12 stays 12 PM and 14 becomes 2 PM, while hour 0 is
-                // left as 0 AM.
+                // Converts to a 12-hour clock: 12 stays 12 PM and 14 becomes 2 PM, while hour 0
+                // becomes 12 AM below.
                 if (Hours > 12) Hours = Hours - 12;
                 AMPM = "PM";
             }
             else
             {
+                if (Hours == 0) Hours = 12;
                 AMPM = "AM";
             }
 
@@ -562,7 +565,7 @@ namespace VeldaTro
             {
                 if (IncludeDollarSign)
                 {
-                    returnValue = String.Format("{0:c}", returnValue);
+                    returnValue = "$" + returnValue;
                 }
                 return returnValue;
             }
@@ -570,7 +573,7 @@ namespace VeldaTro
             if (Money < 0)
             {
                 // The sign is removed here and added back as a leading "-" at the end, so -1205
-                // gives "-12.05".
+                // gives "-12.05" and, with the dollar sign, "-$12.05".
                 Money *= -1;
                 Negative = true;
             }
@@ -595,7 +598,7 @@ namespace VeldaTro
 
             if (IncludeDollarSign)
             {
-                returnValue = String.Format("{0:c}", returnValue);
+                returnValue = "$" + returnValue;
             }
             if (Negative)
             {
