@@ -344,6 +344,12 @@ namespace VeldaTro
 
             // Only the ODBC connection is returned; with SQL Server or OLE DB selected this may be
             // null.
+            // A connection that was made earlier and later closed is reopened before being handed
+            // out.
+            if (m_ODBCConnection != null && m_ODBCConnection.State == System.Data.ConnectionState.Closed)
+            {
+                m_ODBCConnection.Open();
+            }
             if (m_ODBCConnection != null)
             {
                 return (m_ODBCConnection);
@@ -355,13 +361,6 @@ namespace VeldaTro
             catch
             {
                 m_ODBCConnection = null;
-            }
-
-            // A connection that was made earlier and later closed is reopened before being handed
-            // out.
-            if (m_ODBCConnection != null && m_ODBCConnection.State == System.Data.ConnectionState.Closed)
-            {
-                m_ODBCConnection.Open();
             }
             return (m_ODBCConnection);
         }
@@ -389,7 +388,7 @@ namespace VeldaTro
                 _SQLCommand = new SqlCommand();
             }
             else
-                if (_DBMS == MSSQL || _DBMS == MSACCESS)
+                if (_DBMS == MSSQL || _DBMS == MySQL || _DBMS == MSACCESS)
                 {
                     if (m_ODBCConnection == null)
                     {
@@ -414,8 +413,8 @@ namespace VeldaTro
                     }
                     _OleDbCommand = new OleDbCommand();
                 }
-            // MySQL and any other unrecognised code create no command, so the fill below is
-            // skipped and an empty DataSet is returned.
+            // Any other unrecognised code creates no command, so the fill below is skipped and an
+            // empty DataSet is returned.
             DataSet DataSetReturn = null;
             try
             {
@@ -437,7 +436,7 @@ namespace VeldaTro
                     _SQLDataAdapter.Fill(DataSetReturn);
                 }
                 else
-                    if (_DBMS == MSSQL || _DBMS == MSACCESS)
+                    if (_DBMS == MSSQL || _DBMS == MySQL || _DBMS == MSACCESS)
                     {
                         SQLCommand.CommandText = SQLQuery;
                         SQLCommand.Connection = m_ODBCConnection;
@@ -502,7 +501,7 @@ namespace VeldaTro
                     RowsReturned = _SQLCommand.ExecuteNonQuery();
                 }
                 else
-                    if (_DBMS == MSSQL || _DBMS == MSACCESS)
+                    if (_DBMS == MSSQL || _DBMS == MySQL || _DBMS == MSACCESS)
                     {
                         if (m_ODBCConnection == null)
                         {
