@@ -21,6 +21,7 @@ namespace VeldaTro.Tests
         [InlineData(1)]
         [InlineData(2)]
         [InlineData(3)]
+        [InlineData(4)]
         public void QueriesAndNonQueriesRunThroughTheProvider(int Dbms)
         {
             Use(Dbms);
