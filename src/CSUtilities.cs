@@ -635,7 +635,7 @@ namespace VeldaTro
         }
 
         /// <summary>
-        /// The OLE DB connection is not touched here and stays open after this call.
+        /// Closes and drops the shared ODBC, SqlClient and OLE DB connections; the next call reconnects.
         /// </summary>
         public static void CloseDB()
         {
@@ -664,6 +664,13 @@ namespace VeldaTro
                 _SQLConnection.Close();
                 _SQLConnection.Dispose();
                 _SQLConnection = null;
+            }
+
+            if (_OleDbConnection != null)
+            {
+                _OleDbConnection.Close();
+                _OleDbConnection.Dispose();
+                _OleDbConnection = null;
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Odbc;
+using System.IO;
 using Xunit;
 
 namespace VeldaTro.Tests
@@ -15,13 +16,22 @@ namespace VeldaTro.Tests
             CSUtilities.DatabaseUserName = "elreria";
             CSUtilities.DatabasePassword = Password;
             CSUtilities.DatabaseName = "ElreRia";
+            if (Dbms == CSUtilities.MSACCESS_OLE_DB)
+            {
+                // The Access file, made here: an empty file opens as an empty database.
+                File.WriteAllBytes(JetFile, new byte[0]);
+                CSUtilities.DatabaseName = JetFile;
+            }
         }
+
+        private static readonly string JetFile = Path.Combine(Path.GetTempPath(), "CSUtilitiesTests.mdb");
 
         [Theory]
         [InlineData(1)]
         [InlineData(2)]
         [InlineData(3)]
         [InlineData(4)]
+        [InlineData(5)]
         public void QueriesAndNonQueriesRunThroughTheProvider(int Dbms)
         {
             Use(Dbms);
@@ -63,6 +73,18 @@ namespace VeldaTro.Tests
             {
                 Assert.Equal(7, Convert.ToInt32(Command.ExecuteScalar()));
             }
+            CSUtilities.CloseDB();
+        }
+
+        [Fact]
+        public void CloseDBClosesTheOleDbConnection()
+        {
+            Use(CSUtilities.MSACCESS_OLE_DB);
+            Assert.NotNull(CSUtilities.GetDataSet("test", "SELECT 1"));
+            CSUtilities.CloseDB();
+            // A connection left open would still answer from the removed file.
+            File.Delete(JetFile);
+            Assert.Null(CSUtilities.GetDataSet("test", "SELECT 1"));
             CSUtilities.CloseDB();
         }
     }
