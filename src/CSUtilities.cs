@@ -635,7 +635,8 @@ namespace VeldaTro
         }
 
         /// <summary>
-        /// Closes and drops the shared ODBC, SqlClient and OLE DB connections; the next call reconnects.
+        /// Closes and drops the shared ODBC, SqlClient and OLE DB connections; the next call
+        /// reconnects.
         /// </summary>
         public static void CloseDB()
         {

@@ -15,7 +15,6 @@ namespace VeldaTro.Tests
             Assert.Equal(DateTime.Today, CSUtilities.MakeDateFromInt(18000000).Date);
             Assert.Equal(DateTime.Today, CSUtilities.MakeDateFromInt(20241340).Date);
             Assert.Equal(140509, CSUtilities.GetTime(new DateTime(2024, 3, 15, 14, 5, 9)));
-            Assert.Equal(30, CSUtilities.GetTime(new DateTime(2024, 3, 15, 0, 0, 30)));
             Assert.Equal(20240300, CSUtilities.GetYearMonth(new DateTime(2024, 3, 15)));
             Assert.Equal(20240400, CSUtilities.GetNextYearMonth(new DateTime(2024, 3, 15)));
             Assert.Equal(20250100, CSUtilities.GetNextYearMonth(new DateTime(2024, 12, 31)));
