@@ -24,10 +24,11 @@ mkdir -p /var/lib/csutilities
 odbcinst -i -s -l -f "$here/odbc.ini"
 
 # The SQL Server host for MSSQL_SQL_CONNECTION: tds_standin.py on 127.0.0.1:1433, with its own data.
-if ! (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; then
+standin_listening() { (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; }
+if ! standin_listening; then
     nohup python3 "$here/tds_standin.py" /var/lib/csutilities/tds >/var/log/tds_standin.log 2>&1 &
     for attempt in $(seq 50); do
-        (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null && break
+        standin_listening && break
         sleep 0.1
     done
 fi
