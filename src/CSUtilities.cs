@@ -460,10 +460,12 @@ namespace VeldaTro
             }
             catch (Exception err)
             {
-                // Any query failure returns null rather than throwing.
+                // Any query failure returns null rather than throwing; the cause is written to
+                // standard error unless the DataSet is named "test".
                 if (DataSetName != null && DataSetName.CompareTo("test") != 0)
                 {
                     String Msg = "Error running query " + DataSetName + "\n" + err.Message;
+                    Console.Error.WriteLine(Msg);
                 }
                 DataSetReturn = null;
             }
