@@ -172,15 +172,15 @@ namespace VeldaTro
             int DayOfMonth;
             int Month;
             int Year;
-            DayOfMonth = InDate.Month;
-            Month = InDate.Day;
+            Month = InDate.Month;
+            DayOfMonth = InDate.Day;
             Year = InDate.Year;
             Year = Year * 10000;
-            DayOfMonth = DayOfMonth * 100;
+            Month = Month * 100;
 
             // Returns the date packed as YYYYMMDD, so 15 March 2024 gives 20240315 and packed
             // dates compare correctly as plain ints.
-            return (Year + DayOfMonth + Month);
+            return (Year + Month + DayOfMonth);
         }
 
         public static DateTime MakeDateFromInt(int InDate)
