@@ -296,7 +296,7 @@ namespace VeldaTro
                 {
                     ConnectionString = "DSN=ElreRia;UID=" + _DatabaseUserName + ";PWD=" + _DatabasePassword;
 
-                    m_ODBCConnection = new OdbcConnection(ConnectionString.ToString());
+                    m_ODBCConnection = new OdbcConnection(ConnectionString);
                     m_ODBCConnection.Open();
                     // The ODBC data adapter is created once and then reused by every GetDataSet
                     // call until CloseDB.
@@ -319,7 +319,7 @@ namespace VeldaTro
                 {
                     ConnectionString = "DSN=ElreRia_SQL;UID=" + _DatabaseUserName + ";PWD=" + _DatabasePassword;
 
-                    m_ODBCConnection = new OdbcConnection(ConnectionString.ToString());
+                    m_ODBCConnection = new OdbcConnection(ConnectionString);
                     m_ODBCConnection.Open();
                     if (m_ODBCAdapt == null)
                     {
